@@ -1,0 +1,22 @@
+using System;
+using System.IO;
+
+namespace TeltaLia
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            ZenlaRia.Scripter SCRIPT_MANAGER = new ZenlaRia.Scripter("v4.0");
+
+            SCRIPT_MANAGER.AddAssembly(typeof(SystemScript).Assembly.Location);
+
+            string Directory = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+            Directory += @"\Scripts";
+            SCRIPT_MANAGER.LoadScripts(false, Directory);
+            SCRIPT_MANAGER.InvokeScript("s_write", (object[])null);
+            Console.WriteLine("Press any key to exit");
+            Console.ReadKey();
+        }
+    }
+}
