@@ -64,7 +64,7 @@ namespace ZenlaRia
 
         private void CompileCode(ref List<ScriptInfo> scriptData)
         {
-            Dictionary<string, string> providerOptions = new Dictionary<string, string> { { "CompilerVersion", "v4.0" } };
+            Dictionary<string, string> providerOptions = new Dictionary<string, string> { { "CompilerVersion", this.compilerVersion } };
             CSharpCodeProvider provider = new CSharpCodeProvider(providerOptions);
 
             foreach (ScriptInfo info in scriptData)
