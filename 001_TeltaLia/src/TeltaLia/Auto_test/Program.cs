@@ -12,7 +12,7 @@ namespace TeltaLia
             SCRIPT_MANAGER.AddAssembly(typeof(SystemScript).Assembly.Location);
 
             string Directory = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-            Directory += @"\Scripts";
+            Directory = Path.Combine(Directory, "Scripts");
             SCRIPT_MANAGER.LoadScripts(false, Directory);
             SCRIPT_MANAGER.InvokeScript("s_write", (object[])null);
             Console.WriteLine("Press any key to exit");
