@@ -28,7 +28,7 @@ namespace Tests
         public void LoadScriptsCompilesEachFileAndInvokeScriptRunsItByName()
         {
             this.Write("first.cs", Writer("first", 0));
-            this.Write("second.cs", Writer("second", 1));
+            this.Write("second.cs", Writer("second", 1).Replace("public void Main() {", "public void Main() { int unused;"));
             Scripter scripter = new Scripter();
             scripter.LoadScripts(false, this.directory);
             object[] data = new object[2];
@@ -59,8 +59,9 @@ namespace Tests
         public void ErrorPathsAreReported()
         {
             Exception error = Assert.Throws<Exception>(() => new Scripter().LoadScripts(false,
-                this.Write(Path.Combine("broken", "broken.cs"), "public class broken\n{\n    int x = ;\n}")));
+                this.Write(Path.Combine("broken", "broken.cs"), "public class broken\n{\n    int x = missing;\n    void M() { int unused; }\n}")));
             Assert.Matches("Error in script broken\\r?\\n.+\\r?\\nLine:3\\r?\\nColumn: \\d+", error.Message);
+            Assert.DoesNotContain("Line:4", error.Message);
 
             error = Assert.Throws<Exception>(() => new Scripter().LoadScripts(false,
                 this.Write(Path.Combine("named", "my-script.cs"), "public class my_script { }")));

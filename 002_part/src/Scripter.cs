@@ -208,7 +208,7 @@ namespace ZenlaRia
         internal void CompileCode(CompilerParameters compilerParameters, CSharpCodeProvider provider)
         {
             this.compiledCode = provider.CompileAssemblyFromSource(compilerParameters, assembledCode);
-            if (this.compiledCode.Errors.Count == 0)
+            if (!this.compiledCode.Errors.HasErrors)
             {
                 this.hasErrors = false;
             }
@@ -218,6 +218,8 @@ namespace ZenlaRia
                 StringBuilder details = new StringBuilder();
                 for (int i = 0; i < this.compiledCode.Errors.Count; i++)
                 {
+                    if (this.compiledCode.Errors[i].IsWarning)
+                        continue;
                     int lineNo = this.compiledCode.Errors[i].Line;
                     details.AppendLine("Error in script " + this.Name);
                     details.AppendLine(this.compiledCode.Errors[i].ErrorText);
