@@ -48,8 +48,7 @@ namespace ZenlaRia
 
         private void LoadFiles(bool recursiveSearch, string rootDirectory, ref List<ScriptInfo> scriptData)
         {
-            List<string> filePaths = new List<string>();
-            filePaths.AddRange(this.SearchDirectories(rootDirectory, recursiveSearch));
+            List<string> filePaths = this.SearchDirectories(rootDirectory, recursiveSearch);
             ScriptInfo tempScriptInfo;
             for (int i = 0; i < filePaths.Count; i++)
             {
@@ -92,10 +91,8 @@ namespace ZenlaRia
         private List<string> SearchDirectories(string sDirStart, bool isRecursive)
         {
             List<string> paths = new List<string>();
-            string file;
-            foreach (string end in Directory.GetFiles(sDirStart))
+            foreach (string file in Directory.GetFiles(sDirStart))
             {
-                file = end;
                 if (Path.GetExtension(file) == ".cs")
                 {
                     paths.Add(file);
@@ -220,10 +217,9 @@ namespace ZenlaRia
                 {
                     if (this.compiledCode.Errors[i].IsWarning)
                         continue;
-                    int lineNo = this.compiledCode.Errors[i].Line;
                     details.AppendLine("Error in script " + this.Name);
                     details.AppendLine(this.compiledCode.Errors[i].ErrorText);
-                    details.AppendLine("Line:" + lineNo.ToString());
+                    details.AppendLine("Line:" + this.compiledCode.Errors[i].Line.ToString());
                     details.AppendLine("Column: " + this.compiledCode.Errors[i].Column.ToString());
                 }
                 this.errors = details.ToString();
