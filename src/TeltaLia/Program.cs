@@ -14,7 +14,7 @@ namespace TeltaLia
             string Directory = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             Directory = Path.Combine(Directory, "Scripts");
             SCRIPT_MANAGER.LoadScripts(false, Directory);
-            SCRIPT_MANAGER.InvokeScript("s_write", (object[])null);
+            SCRIPT_MANAGER.InvokeScript("s_write", null);
             Console.WriteLine("Press any key to exit");
             Console.ReadKey();
         }
